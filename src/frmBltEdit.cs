@@ -415,7 +415,7 @@ namespace bltedit
 		{
 			// Must follow the same layout as showBlkInfo; a change to the skip logic has to be
 			// made in both.
-			using(System.IO.FileStream fs=new System.IO.FileStream(path,System.IO.FileMode.Open))
+			using(System.IO.FileStream fs=new System.IO.FileStream(path,System.IO.FileMode.Open,System.IO.FileAccess.Read))
 			{
 				fs.Seek(14,System.IO.SeekOrigin.Begin);
 				// A block file's strings start at offset 14; an empty first string means the name
@@ -433,7 +433,7 @@ namespace bltedit
 		
 		private void showBlkInfo(string path)
 		{
-			using(System.IO.FileStream fs=new System.IO.FileStream(path,System.IO.FileMode.Open))
+			using(System.IO.FileStream fs=new System.IO.FileStream(path,System.IO.FileMode.Open,System.IO.FileAccess.Read))
 			{
 				fs.Seek(14,System.IO.SeekOrigin.Begin);
 				if(readStrZ(fs)=="")

@@ -92,9 +92,16 @@ public class FrmBltEditTests
 		new[] { "201", "", "sub\\door.blk", "" },
 	};
 
+	// Another reader holding a block open refuses writers, as a read-only file does.
+	static FileStream HeldOpen(string block)
+	{
+		return new FileStream(Path.Combine(Application.StartupPath, "block", block), FileMode.Open, FileAccess.Read, FileShare.Read);
+	}
+
 	[Fact]
 	public void StartShowsTheBlockLibraryAsATree()
 	{
+		using (HeldOpen("coin.blk"))
 		using (var f = Shown())
 		{
 			var nodes = ((TreeView)Private(f, "treeBlk")).Nodes;
@@ -156,6 +163,7 @@ public class FrmBltEditTests
 	[Fact]
 	public void PickingABlockShowsItsNameAndMemo()
 	{
+		using (HeldOpen("sub/door.blk"))
 		using (var f = Shown())
 		{
 			var tree = (TreeView)Private(f, "treeBlk");
