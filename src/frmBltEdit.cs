@@ -227,6 +227,7 @@ namespace bltedit
 																				this.dataColumn4});
 			this.dataTableBlt.TableName = "BltTable";
 			this.dataTableBlt.ColumnChanged += new System.Data.DataColumnChangeEventHandler(this.dataTableBlt_ColumnChanged);
+			this.dataTableBlt.RowDeleted += new System.Data.DataRowChangeEventHandler(this.dataTableBlt_RowDeleted);
 			// 
 			// dataColumn1
 			// 
@@ -713,6 +714,11 @@ namespace bltedit
 		}
 
 		private void dataTableBlt_ColumnChanged(object sender, System.Data.DataColumnChangeEventArgs e)
+		{
+			edited=true;
+		}
+
+		private void dataTableBlt_RowDeleted(object sender, System.Data.DataRowChangeEventArgs e)
 		{
 			edited=true;
 		}

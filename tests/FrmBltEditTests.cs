@@ -131,12 +131,13 @@ public class FrmBltEditTests
 	[Fact]
 	public void EditMarksTheTitle()
 	{
-		using (var f = Shown())
-		{
-			OpenGame(f);
-			Table(f).Rows[1][3] = "d";
-			Assert.Equal("bltエディタ *", f.Text);
-		}
+		foreach (Action<DataTable> edit in new Action<DataTable>[] { t => t.Rows[1][3] = "d", t => t.Rows[1].Delete() })
+			using (var f = Shown())
+			{
+				OpenGame(f);
+				edit(Table(f));
+				Assert.Equal("bltエディタ *", f.Text);
+			}
 	}
 
 	[Fact]
