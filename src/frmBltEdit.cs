@@ -558,8 +558,7 @@ namespace bltedit
 		
 		private void treeBlk_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-			System.Windows.Forms.TreeNode node=e.Node;
-			string path=getBlkPath(node,true);
+			string path=getBlkPath(e.Node,true);
 			if(path==null)return;
 			showBlkInfo(path);
 		}
